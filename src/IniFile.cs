@@ -118,7 +118,10 @@ namespace ModManager
         public IniFile(string file)
             : base()
         {
-            Read(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read));
+            using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Read(fs);
+            }
         }
 
         /// <summary>
