@@ -30,12 +30,10 @@ namespace ModManager
             fs.SetLength(0);
             StreamWriter sw = new StreamWriter(fs, Encoding.Default);
             string k2v2Sep = " = ";
-            string segL = SegmentL;
-            string segR = SegmentR;
 
             foreach (var kv in this)
             {
-                sw.WriteLine(segL + kv.Key + segR);
+                sw.WriteLine(SegmentL + kv.Key + SegmentR);
                 foreach (var kv2 in kv.Value)
                 {
                     sw.WriteLine(kv2.Key + k2v2Sep + kv2.Value);
