@@ -56,7 +56,6 @@ namespace ModManager
             StreamReader sr = new StreamReader(src, Encoding.Default, true);
 
             int segIndex = 0;
-            var clip_position = src.Position;
             while (!sr.EndOfStream)
             {
                 line = sr.ReadLine();
